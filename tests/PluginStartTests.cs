@@ -1,0 +1,42 @@
+using System;
+using System.IO;
+
+using Resto.Front.Api.Host;
+
+using Xunit;
+
+namespace Resto.Front.Api.fidelioPlugin.Tests
+{
+    public class PluginStartTests
+    {
+        [Fact]
+        public void RegistersFidelioWithNoServerRefusesASecondPluginAndDisposeRemovesIt()
+        {
+            TestFront.PointSettingsAt(TestFront.FreePort());
+            OperationService registry = (OperationService)PluginContext.Operations;
+
+            using (new FidelioPaymentTypePlugin())
+            {
+                IPaymentProcessor processor = registry.GetPaymentSystem("Fidelio");
+                Assert.Equal("Fidelio Payment", processor.PaymentSystemName);
+
+                TextWriter console = Console.Out;
+                StringWriter log = new StringWriter();
+                Console.SetOut(log);
+                try
+                {
+                    new FidelioPaymentTypePlugin().Dispose();
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+
+                Assert.Contains("Payment system 'Fidelio': 'Fidelio Payment' wasn't registered", log.ToString());
+                Assert.Same(processor, registry.GetPaymentSystem("Fidelio"));
+            }
+
+            Assert.Null(registry.GetPaymentSystem("Fidelio"));
+        }
+    }
+}
