@@ -416,14 +416,14 @@ namespace Resto.Front.Api.fidelioPlugin
                                                 }, StringSplitOptions.None);
 
             string text3 = array3.Last();
-            if (!text3.Contains("0|"))
+            if (!text3.Contains("|"))
             {
                 throw new PaymentActionFailedException(ResourceText.GuestFailed);
             }
 
             string[] array4 = text3.Split('|');
             // At least three fields are required even though only two are used. For example,
-            // "1234|Smith|GNx" gives booking 1234 and name Smith.
+            // "12345|GNSmith|RN101|" gives booking 12345 and name field GNSmith.
             if (array4.Length <= 2)
             {
                 throw new PaymentActionFailedException(ResourceText.GuestFailed);

@@ -10,7 +10,7 @@ namespace Resto.Front.Api.fidelioPlugin.Tests
     public class PluginStartTests
     {
         [Fact]
-        public void RegistersFidelioWithNoServerRefusesASecondPluginAndDisposeRemovesIt()
+        public void WithNoServerRegistersFidelioFailsPaymentsRefusesASecondPluginAndDisposeRemovesIt()
         {
             TestFront.PointSettingsAt(TestFront.FreePort());
             OperationService registry = (OperationService)PluginContext.Operations;
@@ -19,6 +19,7 @@ namespace Resto.Front.Api.fidelioPlugin.Tests
             {
                 IPaymentProcessor processor = registry.GetPaymentSystem("Fidelio");
                 Assert.Equal("Fidelio Payment", processor.PaymentSystemName);
+                TestFront.AssertFails(ResourceText.AutFailed, () => TestFront.Pay(processor, 5m, 101, new PaymentDataContext()));
 
                 TextWriter console = Console.Out;
                 StringWriter log = new StringWriter();

@@ -1,7 +1,12 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 
+using Resto.Front.Api.Data.View;
+using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.fidelioPlugin.Properties;
+using Resto.Front.Api.Host;
+using Resto.Front.Api.UI;
 
 using Xunit;
 
@@ -32,6 +37,35 @@ namespace Resto.Front.Api.fidelioPlugin.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// Pays a new order as the front does, with the room dialog answered by the given room,
+        /// or cancelled when it is null.
+        /// </summary>
+        public static void Pay(IPaymentProcessor processor, decimal sum, long? room, IPaymentDataContext context)
+        {
+            processor.Pay(sum, new Order(), null, Guid.NewGuid(), null, null, PluginContext.Operations, null, new RoomDialog(room), context);
+        }
+
+        public static void AssertFails(string message, Action operation)
+        {
+            Assert.Equal(message, Assert.Throws<PaymentActionFailedException>(operation).Message);
+        }
+
+        private sealed class RoomDialog : IViewManager
+        {
+            private readonly long? room;
+
+            public RoomDialog(long? room)
+            {
+                this.room = room;
+            }
+
+            public IInputDialogResult ShowInputDialog(string title, InputDialogTypes type, string initialValue)
+            {
+                return room == null ? null : new NumberInputDialogResult(room.Value);
+            }
         }
     }
 }

@@ -1,11 +1,15 @@
 // Stand-in for the front's host part, which the real front program provides to its plug-ins:
-// the log and the registry of payment systems.
+// the log, the registry of payment systems, and the console view manager, order and payment
+// data context that the example program uses to play the front's part.
 using System;
 using System.Collections.Generic;
 using System.Reactive.Disposables;
 
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.View;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Host;
+using Resto.Front.Api.UI;
 
 namespace Resto.Front.Api
 {
@@ -80,5 +84,32 @@ namespace Resto.Front.Api.Host
                 return paymentProcessor;
             }
         }
+    }
+
+    /// <summary>
+    /// Shows a dialog's title on the console and reads the answer from standard input. An empty
+    /// or non-number answer gives no result, as a cancelled dialog does.
+    /// </summary>
+    public sealed class ConsoleViewManager : IViewManager
+    {
+        public IInputDialogResult ShowInputDialog(string title, InputDialogTypes type, string initialValue)
+        {
+            Console.WriteLine(title);
+            return long.TryParse(Console.ReadLine()?.Trim(), out long number) ? new NumberInputDialogResult(number) : null;
+        }
+    }
+
+    public sealed class Order : IOrder
+    {
+        public Guid Id { get; } = Guid.NewGuid();
+    }
+
+    public sealed class PaymentDataContext : IPaymentDataContext
+    {
+        private string rollbackData;
+
+        public string GetRollbackData() => rollbackData;
+
+        public void SetRollbackData(string data) => rollbackData = data;
     }
 }
