@@ -352,6 +352,12 @@ namespace Resto.Front.Api.fidelioPlugin
             {
                 byte[] array = new byte[1024];
                 int bytes = m_socClient.Client.Receive(array);
+                // No bytes means the server closed the connection, which counts as a failed read.
+                if (bytes == 0)
+                {
+                    throw new SocketException((int)SocketError.ConnectionReset);
+                }
+
                 char[] chars = new char[bytes];
                 Encoding.ASCII.GetDecoder().GetChars(array, 0, bytes, chars, 0);
                 string answer = new string(chars);
@@ -360,8 +366,9 @@ namespace Resto.Front.Api.fidelioPlugin
             }
             catch (Exception ex)
             {
-                // In silent mode a timeout just ends the drain and keeps the connection. Otherwise
-                // the connection is dropped and the operation fails.
+                // In silent mode a failed read just ends the drain and keeps the connection, so a
+                // closed one fails the next read. Otherwise the connection is dropped and the
+                // operation fails.
                 if (silent)
                 {
                     return null;

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 
 using FidelioServer;
 
@@ -83,6 +84,20 @@ namespace Resto.Front.Api.fidelioPlugin.Tests
 
             Assert.Null(context.GetRollbackData());
             Assert.Equal(0, noPostGuest.Balance);
+        }
+
+        [Fact]
+        public void AfterTheServerRestartsOnePayFailsAndTheNextIsBooked()
+        {
+            server.Stop();
+            server.Start();
+            PaymentDataContext context = new PaymentDataContext();
+
+            Task failedPay = Task.Run(() => TestFront.AssertFails(ResourceText.AutFailed, () => TestFront.Pay(processor, 5m, 101, context)));
+            Assert.True(failedPay.Wait(TimeSpan.FromSeconds(45)), "The pay after the restart did not return.");
+            TestFront.Pay(processor, 5m, 101, context);
+
+            Assert.Equal(500, smith.Balance);
         }
     }
 }
