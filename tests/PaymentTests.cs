@@ -87,14 +87,15 @@ namespace Resto.Front.Api.fidelioPlugin.Tests
         }
 
         [Fact]
-        public void AfterTheServerRestartsOnePayFailsAndTheNextIsBooked()
+        public async Task AfterTheServerRestartsOnePayFailsAndTheNextIsBooked()
         {
             server.Stop();
             server.Start();
             PaymentDataContext context = new PaymentDataContext();
 
             Task failedPay = Task.Run(() => TestFront.AssertFails(ResourceText.AutFailed, () => TestFront.Pay(processor, 5m, 101, context)));
-            Assert.True(failedPay.Wait(TimeSpan.FromSeconds(45)), "The pay after the restart did not return.");
+            Assert.Same(failedPay, await Task.WhenAny(failedPay, Task.Delay(TimeSpan.FromSeconds(45))));
+            await failedPay;
             TestFront.Pay(processor, 5m, 101, context);
 
             Assert.Equal(500, smith.Balance);
