@@ -15,21 +15,30 @@ namespace Resto.Front.Api.fidelioPlugin
     {
         private TcpClient m_socClient;
 
+        // Held by the ping and by an operation for the whole of their talk with the server, so
+        // neither reads the other's reply or loses its client midway.
+        private readonly object m_socLock = new object();
+
+        private readonly IDisposable m_pingTimer;
+
         public FidelioOperationDriver()
         {
             // Every two minutes, starting two minutes after construction, a ping runs on a timer
-            // thread. The subscription is never disposed, so it keeps firing after Dispose.
+            // thread until Dispose.
             TimeSpan time = TimeSpan.FromMinutes(2);
-            Observable.Timer(time, time).Subscribe(
+            m_pingTimer = Observable.Timer(time, time).Subscribe(
                 _ =>
                 {
-                    PingServer();
+                    lock (m_socLock)
+                    {
+                        PingServer();
+                    }
                 });
         }
 
         /// <summary>
-        /// Ping first reconnects if the link was dropped. A failed send is logged and swallowed, so
-        /// the timer never sees an exception.
+        /// Ping first reconnects if the link was dropped. A failed reconnect or send is logged and
+        /// swallowed, so the timer never sees an exception.
         /// </summary>
         private void PingServer()
         {
@@ -37,11 +46,18 @@ namespace Resto.Front.Api.fidelioPlugin
 
             if (m_socClient == null)
             {
-                Reinit();
+                try
+                {
+                    Reinit();
+                }
+                catch (PaymentActionFailedException)
+                {
+                    PluginContext.Log.Info("Ping failed.");
+                }
             }
 
-            // Reinit leaves the client null when the connect fails, so the ping is skipped until
-            // the next tick.
+            // Reinit leaves the client null when the connect fails or the server is not
+            // configured, so the ping is skipped until the next tick.
             if (m_socClient == null)
             {
                 return;
@@ -99,31 +115,34 @@ namespace Resto.Front.Api.fidelioPlugin
                 throw new PaymentActionFailedException(ResourceText.NoRoomNumber);
             }
 
-            // The connection may have been dropped by an earlier send or receive failure. Rebuild
-            // it before talking to the server.
-            if (m_socClient == null)
+            lock (m_socLock)
             {
-                Reinit();
-            }
+                // The connection may have been dropped by an earlier send or receive failure.
+                // Rebuild it before talking to the server.
+                if (m_socClient == null)
+                {
+                    Reinit();
+                }
 
-            if (m_socClient == null)
-            {
-                throw new PaymentActionFailedException(ResourceText.AutFailed);
-            }
+                if (m_socClient == null)
+                {
+                    throw new PaymentActionFailedException(ResourceText.AutFailed);
+                }
 
-            GuestInfo guest = GetGuest(roomNumber);
+                GuestInfo guest = GetGuest(roomNumber);
 
-            if (isPayment)
-            {
-                PayCommand(sum, guest, roomNumber);
-                // The room is saved only after PayCommand returns without throwing, so a refund
-                // can always find the room that was charged.
-                context.SetRollbackData(roomNumber);
-            }
-            else
-            {
-                // A refund posts the same charge with a negated sum.
-                PayCommand(-sum, guest, roomNumber);
+                if (isPayment)
+                {
+                    PayCommand(sum, guest, roomNumber);
+                    // The room is saved only after PayCommand returns without throwing, so a
+                    // refund can always find the room that was charged.
+                    context.SetRollbackData(roomNumber);
+                }
+                else
+                {
+                    // A refund posts the same charge with a negated sum.
+                    PayCommand(-sum, guest, roomNumber);
+                }
             }
         }
 
@@ -195,6 +214,7 @@ namespace Resto.Front.Api.fidelioPlugin
             catch (Exception ex)
             {
                 PluginContext.Log.Warn(ex.ToString());
+                tcpClient.Close();
                 return;
             }
 
@@ -304,6 +324,7 @@ namespace Resto.Front.Api.fidelioPlugin
             {
                 PluginContext.Log.Warn(ex.ToString());
                 // Any send error drops the connection, so the next operation or ping reconnects.
+                m_socClient.Close();
                 m_socClient = null;
                 throw new PaymentActionFailedException(ResourceText.AutFailed);
             }
@@ -375,6 +396,7 @@ namespace Resto.Front.Api.fidelioPlugin
                 }
                 
                 PluginContext.Log.Warn(ex.ToString());
+                m_socClient.Close();
                 m_socClient = null;
                 throw new PaymentActionFailedException(ResourceText.AutFailed);
             }
@@ -454,18 +476,21 @@ namespace Resto.Front.Api.fidelioPlugin
         }
 
         /// <summary>
-        /// Closes the socket, but the ping timer stays alive and can reconnect afterwards through
-        /// Reinit.
+        /// Stops the ping timer and closes the socket.
         /// </summary>
         public void Dispose()
         {
-            if (m_socClient == null)
+            m_pingTimer.Dispose();
+            lock (m_socLock)
             {
-                return;
-            }
+                if (m_socClient == null)
+                {
+                    return;
+                }
 
-            m_socClient.Close();
-            m_socClient = null;
+                m_socClient.Close();
+                m_socClient = null;
+            }
         }
 
         private class GuestInfo

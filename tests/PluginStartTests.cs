@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 using Resto.Front.Api.Host;
 
@@ -38,6 +39,20 @@ namespace Resto.Front.Api.fidelioPlugin.Tests
             }
 
             Assert.Null(registry.GetPaymentSystem("Fidelio"));
+        }
+
+        /// <summary>
+        /// The ping runs on the timer's thread, where an exception would end the process.
+        /// </summary>
+        [Fact]
+        public void APingWithNoPortSetIsOnlyLogged()
+        {
+            TestFront.PointSettingsAt(0);
+
+            using (FidelioOperationDriver driver = new FidelioOperationDriver())
+            {
+                typeof(FidelioOperationDriver).GetMethod("PingServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(driver, null);
+            }
         }
     }
 }
