@@ -25,8 +25,8 @@ namespace Resto.Front.Api.fidelioPlugin
         {
             // Every two minutes, starting two minutes after construction, a ping runs on a timer
             // thread until Dispose.
-            TimeSpan time = TimeSpan.FromMinutes(2);
-            m_pingTimer = Observable.Timer(time, time).Subscribe(
+            TimeSpan pingInterval = TimeSpan.FromMinutes(2);
+            m_pingTimer = Observable.Timer(pingInterval, pingInterval).Subscribe(
                 _ =>
                 {
                     lock (m_socLock)
@@ -152,14 +152,14 @@ namespace Resto.Front.Api.fidelioPlugin
         /// </summary>
         private void PayCommand(decimal sum, GuestInfo guest, string roomNumber)
         {
-            int val = (int)Math.Round(sum * 100);
+            int amount = (int)Math.Round(sum * 100);
             string data = string.Format("PR|SO{0}|WS456|IDJOSH|RN{1}|G#{2}|{3}|TA{4}|" +
                                         "S18000|T12575|C#1234|CV2|ST4|DA{5}|TI{6}|P#1737|PMROOM|",
                                         Properties.Settings.Default.PointOfSale,
                                         roomNumber,
                                         guest.Booking,
                                         guest.Name,
-                                        val,
+                                        amount,
                                         GetDateString(),
                                         GetTime());
             
@@ -208,8 +208,8 @@ namespace Resto.Front.Api.fidelioPlugin
             {
                 // IPAddress.Parse accepts only a literal IP, so a host name fails here and lands
                 // in the catch below.
-                IPEndPoint pipEndPoint = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.ServerFidelio), Properties.Settings.Default.Port);
-                tcpClient.Connect(pipEndPoint);
+                IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.ServerFidelio), Properties.Settings.Default.Port);
+                tcpClient.Connect(endPoint);
             }
             catch (Exception ex)
             {
@@ -259,7 +259,7 @@ namespace Resto.Front.Api.fidelioPlugin
         {
             try
             {
-                string[] array = new []
+                string[] commands = new []
                                      {
                                          "LR|RIGI|FLDATIRNG#G+GNGLGVGGGSSFGAGDNPA0A1A2A3A4A5|"
                                          , "LR|RIGC|FLDATIRNROG#G+GNGLGVGGGSGAGDNPA0A1A2A3A4A5|"
@@ -270,7 +270,7 @@ namespace Resto.Front.Api.fidelioPlugin
                                          , "LR|RIPL|FLDATISOWSIDP#PMG#GNRN|"
                                          , GetPingCommand()
                                      };
-                foreach (string cmd in array)
+                foreach (string cmd in commands)
                 {
                     SendCmd(cmd);
                 }
@@ -371,8 +371,8 @@ namespace Resto.Front.Api.fidelioPlugin
 
             try
             {
-                byte[] array = new byte[1024];
-                int bytes = m_socClient.Client.Receive(array);
+                byte[] buffer = new byte[1024];
+                int bytes = m_socClient.Client.Receive(buffer);
                 // No bytes means the server closed the connection, which counts as a failed read.
                 if (bytes == 0)
                 {
@@ -380,7 +380,7 @@ namespace Resto.Front.Api.fidelioPlugin
                 }
 
                 char[] chars = new char[bytes];
-                Encoding.ASCII.GetDecoder().GetChars(array, 0, bytes, chars, 0);
+                Encoding.ASCII.GetDecoder().GetChars(buffer, 0, bytes, chars, 0);
                 string answer = new string(chars);
                 PluginContext.Log.InfoFormat("<- {0}", answer);
                 return answer;
@@ -426,12 +426,12 @@ namespace Resto.Front.Api.fidelioPlugin
 
             // Only the text after the last PL marker, which is the last posting list in the read,
             // is parsed.
-            string[] array2 = text.Split(new string[]
+            string[] postingLists = text.Split(new string[]
                                                  {
                                                      "PL"
                                                  }, StringSplitOptions.None);
 
-            string text2 = array2.Last();
+            string lastPostingList = postingLists.Last();
             if (!text.Contains("|GN") || !text.Contains("G#"))
             {
                 throw new PaymentActionFailedException(ResourceText.GuestFailed);
@@ -439,26 +439,26 @@ namespace Resto.Front.Api.fidelioPlugin
 
             // Keeps the text after the last G# in that record. Its first two |-separated fields
             // are taken as the booking and the name.
-            string[] array3 = text2.Split(new string[]
+            string[] guestParts = lastPostingList.Split(new string[]
                                                 {
                                                     "G#"
                                                 }, StringSplitOptions.None);
 
-            string text3 = array3.Last();
-            if (!text3.Contains("|"))
+            string guestRecord = guestParts.Last();
+            if (!guestRecord.Contains("|"))
             {
                 throw new PaymentActionFailedException(ResourceText.GuestFailed);
             }
 
-            string[] array4 = text3.Split('|');
+            string[] guestFields = guestRecord.Split('|');
             // At least three fields are required even though only two are used. For example,
             // "12345|GNSmith|RN101|" gives booking 12345 and name field GNSmith.
-            if (array4.Length <= 2)
+            if (guestFields.Length <= 2)
             {
                 throw new PaymentActionFailedException(ResourceText.GuestFailed);
             }
 
-            return new GuestInfo(array4[0], array4[1]);
+            return new GuestInfo(guestFields[0], guestFields[1]);
         }
         
         /// <summary>
