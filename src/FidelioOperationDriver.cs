@@ -63,10 +63,9 @@ namespace Resto.Front.Api.fidelioPlugin
                 return;
             }
 
-            string pingCommand = GetPingCommand();
             try
             {
-                SendCmd(pingCommand);
+                SendCmd(GetPingCommand());
                 PluginContext.Log.Info("Ping done.");
             }
             catch (PaymentActionFailedException)
@@ -339,7 +338,7 @@ namespace Resto.Front.Api.fidelioPlugin
             PluginContext.Log.Info("Skipping socket flood.");
 
             int originalReceiveTimeout = m_socClient.ReceiveTimeout;
-            m_socClient.ReceiveTimeout = (int)TimeSpan.FromMilliseconds(10).TotalMilliseconds;
+            m_socClient.ReceiveTimeout = 10;
 
             int i = 0;
             string text;
