@@ -340,20 +340,20 @@ namespace Resto.Front.Api.fidelioPlugin
             int originalReceiveTimeout = m_socClient.ReceiveTimeout;
             m_socClient.ReceiveTimeout = 10;
 
-            int i = 0;
+            int skipped = 0;
             string text;
             do
             {
                 text = GetText(true);
                 if (text != null)
                 {
-                    i++;
+                    skipped++;
                 }
             } while(text != null);
 
             m_socClient.ReceiveTimeout = originalReceiveTimeout;
 
-            PluginContext.Log.InfoFormat($"Skipped socket flood. Lines '{i}'");
+            PluginContext.Log.InfoFormat($"Skipped socket flood. Lines '{skipped}'");
         }
 
         /// <summary>
